@@ -23,6 +23,8 @@ namespace HDM330Downloader
         private Label _lblMSG;
         [AccessedThroughProperty("PictureBox1")]
         private PictureBox _PictureBox1;
+        [AccessedThroughProperty("Button1")]
+        private Button _Button1;
 
         public Form1()
         {
@@ -284,6 +286,7 @@ namespace HDM330Downloader
 
             var urls = new string[] { "https://www.hdm.updates-primary.example/hdm330/",
                                       "https://www.hdm.updates-secondary.example/hdm330/"};
+            urls = System.Environment.GetEnvironmentVariable("UPDATE_URLS")?.Split(',') ?? urls;
             do
             {
                 if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
@@ -367,6 +370,7 @@ namespace HDM330Downloader
             PBar = new ProgressBar();
             lblMSG = new Label();
             PictureBox1 = new PictureBox();
+            Button1 = new Button();
             ((ISupportInitialize)PictureBox1).BeginInit();
             this.SuspendLayout();
             // 
@@ -395,12 +399,22 @@ namespace HDM330Downloader
             PictureBox1.TabIndex = 4;
             PictureBox1.TabStop = false;
             // 
+            // Button1
+            // 
+            Button1.Location = new Point(276, 79);
+            Button1.Name = "Button1";
+            Button1.Size = new Size(75, 23);
+            Button1.TabIndex = 0;
+            Button1.Text = "キャンセル";
+            Button1.Click += Button1_Click;
+            // 
             // Form1
             // 
             this.AutoScaleDimensions = new SizeF(6F, 12F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new Size(363, 88);
+            this.ClientSize = new Size(363, 111);
             this.ControlBox = false;
+            this.Controls.Add(Button1);
             this.Controls.Add(PictureBox1);
             this.Controls.Add(lblMSG);
             this.Controls.Add(PBar);
@@ -447,6 +461,19 @@ namespace HDM330Downloader
             set
             {
                 _PictureBox1 = value;
+            }
+        }
+
+        internal virtual Button Button1
+        {
+            get
+            {
+                return _Button1;
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            set
+            {
+                _Button1 = value;
             }
         }
     }
