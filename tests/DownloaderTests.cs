@@ -86,9 +86,14 @@ namespace HDM330Downloader.Tests
             return output.Trim();
         }
 
-        private static void WaitWindow(string name)
+        private static bool Shown(string name)
         {
-            for (int i = 0; i < 60 && Xdo("search --onlyvisible --name " + name) == ""; i++)
+            return Xdo("search --onlyvisible --name " + name) != "";
+        }
+
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 60 && !done(); i++)
             {
                 Thread.Sleep(500);
             }
@@ -97,7 +102,7 @@ namespace HDM330Downloader.Tests
         // Enter on a message box (titled with the assembly name) whenever one is shown.
         private static void PressEnter()
         {
-            Xdo("search --onlyvisible --name ^HDM330Downloader$ windowfocus --sync key Return");
+            Xdo("search --onlyvisible --name ^HDM330Downloader$ key --window %1 Return");
         }
 
         // Runs the built downloader from a copy of its folder, as stubs/start does, until it exits.
@@ -264,7 +269,7 @@ namespace HDM330Downloader.Tests
                 var g = Xdo("search --onlyvisible --name ^HDM-330Downloader$ getwindowgeometry --shell %1").Split('\n', '=');
                 if (g.Length > 9)
                 {
-                    Xdo("mousemove --window " + g[1] + " " + int.Parse(g[7]) * 313 / 363 + " " + int.Parse(g[9]) * 90 / 111 + " click 1");
+                    Xdo("mousemove --window " + g[1] + " " + int.Parse(g[7]) * 313 / 363 + " " + int.Parse(g[9]) * 90 / 111 + " sleep 0.3 click 1");
                 }
             }));
             listener.Stop();
@@ -284,15 +289,21 @@ namespace HDM330Downloader.Tests
                     return;
                 }
                 typed = true;
-                WaitWindow("^OK$");
-                Xdo("search --onlyvisible --name ^OK$ mousemove --window %1 5 5 sleep 0.3 type user");
-                Xdo("key Tab type wrong");
-                Xdo("key Return");
-                WaitWindow("^HDM330Downloader$");
-                PressEnter();
+                Until(() => Shown("^OK$"));
                 Thread.Sleep(1000);
-                stayed = Xdo("search --onlyvisible --name ^OK$") != "";
-                Xdo("search --onlyvisible --name ^OK$ mousemove --window %1 36 -22 click 1 sleep 0.3 key End BackSpace BackSpace BackSpace BackSpace BackSpace type pass");
+                // txtUser and txtPass, above the OK button.
+                Xdo("search --onlyvisible --name ^OK$ mousemove --window %1 36 -51 sleep 0.3 click 1 sleep 0.3 type user");
+                Xdo("search --onlyvisible --name ^OK$ mousemove --window %1 36 -22 sleep 0.3 click 1 sleep 0.3 type wrong");
+                Xdo("key Return");
+                Until(() => Shown("^HDM330Downloader$"));
+                Until(() =>
+                {
+                    PressEnter();
+                    Thread.Sleep(500);
+                    return !Shown("^HDM330Downloader$");
+                });
+                stayed = Shown("^OK$");
+                Xdo("search --onlyvisible --name ^OK$ mousemove --window %1 36 -22 sleep 0.3 click 1 sleep 0.3 key End BackSpace BackSpace BackSpace BackSpace BackSpace type pass");
                 Xdo("key Return");
             }, Url("")));
             Assert.True(stayed);
