@@ -29,10 +29,7 @@ namespace HDM330Downloader.Tests
             Process.Start("mcs", "-out:" + Path.Combine(Site, "hdm330", "HDM330.exe") + " " + Path.Combine(root, "stubs", "HDM330.cs")).WaitForExit();
             File.Copy(Path.Combine(Site, "hdm330", "HDM330.exe"), Path.Combine(Site, "tst", "test", "HDM330.exe"));
             server = Process.Start("python3", string.Join(" ", Path.Combine(root, "stubs", "update_server.py"), Port, Site, "user:pass"));
-            for (int i = 0; i < 50 && !DownloaderTests.Answers(Port); i++)
-            {
-                Thread.Sleep(100);
-            }
+            DownloaderTests.Until(() => DownloaderTests.Answers(Port), 10);
         }
 
         public void Dispose()
@@ -91,12 +88,14 @@ namespace HDM330Downloader.Tests
             return Xdo("search --onlyvisible --name " + name) != "";
         }
 
-        private static void Until(Func<bool> done)
+        // Polls every half second, at most tries times; says whether it came true.
+        public static bool Until(Func<bool> done, int tries = 60)
         {
-            for (int i = 0; i < 60 && !done(); i++)
+            for (int i = 0; i < tries && !done(); i++)
             {
                 Thread.Sleep(500);
             }
+            return done();
         }
 
         // Enter on a message box (titled with the assembly name) whenever one is shown.
@@ -147,11 +146,7 @@ namespace HDM330Downloader.Tests
 
         private static bool Started(string dir)
         {
-            for (int i = 0; i < 20 && !File.Exists(Path.Combine(dir, "HDM330.started")); i++)
-            {
-                Thread.Sleep(250);
-            }
-            return File.Exists(Path.Combine(dir, "HDM330.started"));
+            return Until(() => File.Exists(Path.Combine(dir, "HDM330.started")), 10);
         }
 
         [Fact]
