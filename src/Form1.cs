@@ -50,7 +50,7 @@ namespace HDM330Downloader
             {
                 var param_str = Common.cmds[1].Trim();
 
-                if (param_str.Substring(0, 2) == "v=")
+                if (param_str.StartsWith("v="))
                 {
                     Common.gBoot = _BOOT_OPT._FORCE_OVERWRITE;
                 }
@@ -230,11 +230,11 @@ namespace HDM330Downloader
 
         private void downloadClient_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
-            if (PBar.Maximum != e.TotalBytesToReceive)
+            if (e.TotalBytesToReceive > 0 && PBar.Maximum != e.TotalBytesToReceive)
             {
                 PBar.Maximum = checked((int)e.TotalBytesToReceive);
             }
-            PBar.Value = checked((int)e.BytesReceived);
+            PBar.Value = checked((int)Math.Min(e.BytesReceived, PBar.Maximum));
             lblMSG.Text = e.ProgressPercentage + "% (" + e.TotalBytesToReceive.ToString("0,0") + "byte 中 " + e.BytesReceived.ToString("0,0") + "byte) ダウンロードが終了しました。";
 
             PBar.Refresh();

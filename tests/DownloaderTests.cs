@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -204,6 +205,10 @@ namespace HDM330Downloader.Tests
             Assert.True(Run(dir, "v=2.0", dead + "," + Url("hdm330/"), PressEnter));
             Assert.Equal(File.ReadAllBytes(Path.Combine(stub.Site, "hdm330", "HDM330.exe")), File.ReadAllBytes(Path.Combine(dir, "HDM330.exe")));
             Assert.True(Started(dir));
+
+            // A server that sends no content length: the total is -1.
+            var progress = (DownloadProgressChangedEventArgs)Activator.CreateInstance(typeof(DownloadProgressChangedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 0, null, 512L, -1L }, null);
+            typeof(Form1).GetMethod("downloadClient_DownloadProgressChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Form1(), new object[] { null, progress });
         }
 
         [Fact]
@@ -213,6 +218,11 @@ namespace HDM330Downloader.Tests
             Assert.True(Run(dir, "run", Url("hdm330/") + "," + Url("hdm330/"), PressEnter));
             Assert.True(Started(dir));
             Assert.DoesNotContain("ダウンロード開始", File.ReadAllText(Path.Combine(dir, "HDM330Downloader.log")));
+
+            // A one-letter argument.
+            dir = NewDir(Path.Combine(stub.Site, "hdm330", "HDM330.exe"));
+            Assert.True(Run(dir, "r", Url("hdm330/") + "," + Url("hdm330/"), PressEnter));
+            Assert.True(Started(dir));
         }
 
         [Fact]
