@@ -303,7 +303,7 @@ namespace HDM330Downloader
                         objReq.Method = "HEAD";
 
                         DebugModule.PrintLog("WEB接続確認受信開始");
-                        objResp = (HttpWebResponse)objReq.GetResponse();
+                        objResp = objReq.GetResponse();
 
                         ret = 0;
                         http_mod._domain_kb = kb_url;
@@ -312,7 +312,7 @@ namespace HDM330Downloader
                     }
                     catch (Exception ex)
                     {
-                        DebugModule.PrintLog("WEB接続確認失敗：" + ex.Message.ToString());
+                        DebugModule.PrintLog("WEB接続確認失敗：" + ex.Message);
 
                         if (ex.Message.IndexOf("(407) プロキシ認証が必要です") >= 0)
                         {
