@@ -282,7 +282,6 @@ namespace HDM330Downloader
         {
             int ret = 0;
             int loop1 = 0;
-            int loop2 = 0;
 
             var urls = new string[] { "https://www.hdm.updates-primary.example/hdm330/",
                                       "https://www.hdm.updates-secondary.example/hdm330/"};
@@ -341,9 +340,8 @@ namespace HDM330Downloader
                 }
 
                 loop1 = checked(loop1 + 1);
-                loop2 = checked(loop2 + 1);
             }
-            while (loop2 <= 1);
+            while (loop1 <= 1);
 
             return ret;
         }
